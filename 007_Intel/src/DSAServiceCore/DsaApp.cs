@@ -1,0 +1,16 @@
+using DSAServiceCore.Controllers.Network;
+
+namespace DSAServiceCore
+{
+    // This is a class that should help simplify accessing different functionality by singleton instances.
+    // In an ideal world they can be teased apart further.
+    public static class DsaApp
+    {
+        public static DownloadController Download { get; private set; }
+
+        static DsaApp()
+        {
+            Download = new DownloadController(null);
+        }
+    }
+}

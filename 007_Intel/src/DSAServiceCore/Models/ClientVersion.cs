@@ -1,0 +1,7 @@
+namespace DSAServiceCore.Models
+{
+    public class ClientVersion
+    {
+        public string LatestClientVersion { get; set; }
+    }
+}
