@@ -8,9 +8,12 @@ namespace DSAServiceCore
     {
         public static DownloadController Download { get; private set; }
 
+        public static DownloadCacheController DownloadCache { get; private set; }
+
         static DsaApp()
         {
-            Download = new DownloadController(null);
+            DownloadCache = new DownloadCacheController();
+            Download = new DownloadController(DownloadCache);
         }
     }
 }

@@ -182,7 +182,7 @@ namespace DSAUpdateCommunicationService
             var downloadUri = DSAServiceCore.Controllers.Configuration.ConfigurationDataSourceController.GetConfigurationInstallerUri(env, installedVersion);
             try
             {
-                await DSAServiceCore.DsaApp.Download.DownloadToFile(downloadUri, downloadFilename).ConfigureAwait(false);
+                await DSAServiceCore.DsaApp.Download.DownloadToFile(downloadUri, downloadFilename, CancellationToken.None).ConfigureAwait(false);
                 SafeLogInfo($"Downloaded installer from {downloadUri} to {downloadFilename}", GetType());
                 return true;
             }

@@ -5,7 +5,7 @@ using System.ServiceProcess;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using DSAUpdateCommunicationService;
-using DSAServiceCore.DsaApp;
+using static DSAServiceCore.DsaApp;
 using DSAServiceCore.Controllers;
 using DSAServiceCore.Controllers.Network;
 using DSAServiceCore.Controllers.SelfUpdate;

@@ -84,8 +84,8 @@ namespace DSAServiceCore.Controllers.Configuration
             string uri = "config.example";
             switch (env)
             {
-                case SourceEnvironment.QA:
-                case SourceEnvironment.QA2:
+                case SourceEnvironment.Qa:
+                case SourceEnvironment.Qa2:
                     uri = "config-qa.example";
                     break;
                 case SourceEnvironment.Staging:
@@ -109,8 +109,8 @@ namespace DSAServiceCore.Controllers.Configuration
             string uri = "config.example";
             switch (env)
             {
-                case SourceEnvironment.QA:
-                case SourceEnvironment.QA2:
+                case SourceEnvironment.Qa:
+                case SourceEnvironment.Qa2:
                     uri = "config-qa.example";
                     break;
                 case SourceEnvironment.Staging:

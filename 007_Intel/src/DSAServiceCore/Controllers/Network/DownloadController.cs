@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Intel.DSA.CommonCore.Controllers.Network;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
 using DSAServiceCore.Models;

@@ -8,6 +8,7 @@ namespace Intel.DSA.CommonCore.Models
     Production,
     Qa,
     Dev,
-    Staging
+    Staging,
+    Qa2
   }
 }

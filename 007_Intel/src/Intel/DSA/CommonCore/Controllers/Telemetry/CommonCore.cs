@@ -1,6 +1,3 @@
-using DSAUpdateService;
-using DSAUpdateService.Updates;
-using Intel.DSA.Integration;
 using Intel.DSA.CommonCore.Interfaces;
 using Microsoft.Win32;
 using Serilog;
