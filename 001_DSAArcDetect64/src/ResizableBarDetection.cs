@@ -59,7 +59,7 @@ namespace DSAArcDetect64
             if (!os.IsCompatible())
             {
                 output.ShowMessage = true;
-                output.MessageId = MessageIds.ArcNotSupportedWindows;
+                output.MessageId = MessageIds.ArcOsNotCompatible;
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace DSAArcDetect64
                 if (!firmware.IsRunningInUefiMode())
                 {
                     output.ShowMessage = true;
-                    output.MessageId = MessageIds.ArcResizableBarNotEnabled_NotUefi;
+                    output.MessageId = MessageIds.ArcNotRunningInUefiMode;
                 }
                 else
                 {

@@ -52,6 +52,8 @@ namespace Intel.DSA.CommonCore.Models
     ArcCheckResizableBarError = 1003,
     ArcNotRunningInUefiMode = 1004,
     ArcCompatibilityPass = 1005,
+    ArcDriverResizableBarNotSupported = 1006,
+    ArcDriverResizableBarNotEnabled = 1007,
 
     // Check Platform,
     CheckPlatformError = 2000,
@@ -61,6 +63,11 @@ namespace Intel.DSA.CommonCore.Models
     PlatformFwOnOdm = 2004,
     PlatformLegacy = 2005,
     IntelArcReady = 2006,
+    AlternateIntelProcessorRequired = 2007,
+    ArcResizableBarNotSupported_12thGenChipset = 2008,
+    ArcResizableBarPartiallySupported = 2009,
+    ArcResizableBarRequired = 2010,
+    ArcResizableBarSupported = 2011,
 
     // Solidigm SSD Toolbox
     InstallToolboxFirmwareSolidigm = 3000,
