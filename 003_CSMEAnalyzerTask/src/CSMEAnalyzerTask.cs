@@ -117,7 +117,7 @@ namespace CSMEAnalyzerTask
 			{
 				// The full exception text, including the stack trace, goes to the log under the
 				// V8PLIST tag.
-				LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.ProgramError, "Exception while running CSME analyzer task: " + ex.ToString(), "V8PLIST");
+				LogAtlMessage(SvcLogger.LogLevel.ERROR, SvcLogger.AtlErrorCodes.ProgramError, "Exception while running CSME analyzer task: " + ex.ToString(), "V8PLIST");
 			}
 			finally
 			{

@@ -77,7 +77,7 @@ namespace Intel.DCA.CrashlogAnalyzer
             catch (Exception ex)
             {
                 // Any failure is logged and swallowed, so no log file is written for that run.
-                options.Logger.Log(SvcLogger.LogLevel.Error, "Exception while running crashlog analyzer task: " + ex.ToString());
+                options.Logger.Log(SvcLogger.LogLevel.ERROR, "Exception while running crashlog analyzer task: " + ex.ToString());
             }
             finally
             {
