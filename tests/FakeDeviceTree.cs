@@ -18,7 +18,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("DSA_DEVICE_ROOT", Root);
         }
 
-        public FakeDeviceTree Pci(string address, int vendor, int device, int? classCode = null, string resource = null, string resize = null)
+        public FakeDeviceTree Pci(string address, int vendor, int device, int? classCode = null, string resource = null, string resize = null, string driver = null, string driverVersion = null)
         {
             string folder = $"sys/bus/pci/devices/{address}/";
             Write(folder + "vendor", $"0x{vendor:x4}");
@@ -30,6 +30,8 @@ namespace Tests
             if (classCode != null) Write(folder + "class", $"0x{classCode:x6}");
             if (resource != null) Write(folder + "resource", resource);
             if (resize != null) Write(folder + "resource0_resize", resize);
+            if (driver != null) Write(folder + "uevent", $"DRIVER={driver}\nPCI_SLOT_NAME={address}");
+            if (driverVersion != null) Write(folder + "driver/module/version", driverVersion);
             return this;
         }
 

@@ -23,8 +23,22 @@ namespace DSACoreInterop
         /// </summary>
         public int PciExpressMaxLinkSpeed { get; private set; }
 
+        /// <summary>
+        /// The PCI class code, such as 0x030000 for a VGA controller; -1 when unknown.
+        /// </summary>
+        public long ClassCode { get; private set; }
+
+        /// <summary>
+        /// The bound driver's module name; null when no driver is bound.
+        /// </summary>
+        public string DriverName { get; private set; }
+
+        /// <summary>
+        /// The bound driver's module version; null when the module states none.
+        /// </summary>
+        public string DriverVersion { get; private set; }
+
         internal long Vendor { get; private set; }
-        internal long ClassCode { get; private set; }
         internal string SysfsPath { get; private set; }
 
         internal static Device FromSysfs(string path)
@@ -45,8 +59,12 @@ namespace DSACoreInterop
                 ClassCode = DeviceTree.ReadHex(Path.Combine(path, "class")),
                 SysfsPath = path,
                 IsPresent = true,
-                PciExpressMaxLinkSpeed = Generation(DeviceTree.Read(Path.Combine(path, "max_link_speed")))
+                PciExpressMaxLinkSpeed = Generation(DeviceTree.Read(Path.Combine(path, "max_link_speed"))),
+                DriverVersion = DeviceTree.Read(Path.Combine(path, "driver", "module", "version"))
             };
+            // uevent names the bound driver as DRIVER=<module>.
+            string uevent = DeviceTree.Read(Path.Combine(path, "uevent")) ?? string.Empty;
+            result.DriverName = uevent.Split('\n').Where(l => l.StartsWith("DRIVER=")).Select(l => l.Substring("DRIVER=".Length).Trim()).FirstOrDefault();
             string baseId = $"PCI\\VEN_{vendor:X4}&DEV_{device:X4}";
             string subsys = subsystemVendor >= 0 && subsystemDevice >= 0 ? $"&SUBSYS_{subsystemDevice:X4}{subsystemVendor:X4}" : null;
             string rev = revision >= 0 ? $"&REV_{revision:X2}" : null;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.ServiceModel;
 using Intel.DSA.CommonCore.Controllers;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using DSAServiceCore.Controllers.Computer;
@@ -282,8 +282,8 @@ namespace DSAExternalService
                     convertedIds.Add((int)id);
                 }
 
-                // Installs run in InstallMode.Normal.
-                dl.Start(convertedIds, InstallMode.Normal, false).Wait();
+                // Installs run in InstallMode.Default.
+                dl.Start(convertedIds, InstallMode.Default, false).Wait();
             }
             catch (ArgumentException exception)
             {

@@ -6,6 +6,15 @@ using DownloadStatus = DSARestService.ClientModels.DownloadStatus;
 namespace DSAExternalService
 {
     /// <summary>
+    /// The one contract the External host exposes: detection, downloads, installs and self
+    /// version.
+    /// </summary>
+    [ServiceContract]
+    public interface IExternal : IDetection, IDownload, IInstall, ISelfUpdate
+    {
+    }
+
+    /// <summary>
     /// Detection contract; both operations return the same data.
     /// </summary>
     [ServiceContract]

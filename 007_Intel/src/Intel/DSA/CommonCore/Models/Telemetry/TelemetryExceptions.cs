@@ -19,6 +19,11 @@ namespace Intel.DSA.CommonCore.Models.Telemetry
         public FailedDownloadInstallerCompareException(string message) : base(message) { }
     }
 
+    public class InvalidDownloadRecordIdException : Exception
+    {
+        public InvalidDownloadRecordIdException() { }
+    }
+
     public class KillProcessException : Exception
     {
         public KillProcessException(string message) : base(message) { }
