@@ -273,6 +273,18 @@ namespace DSAServiceCore.Controllers.Session
             return Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), $"{update.Id}_{name}");
         }
 
+        /// <summary>
+        /// A new session starts without the downloads and installs of an earlier one.
+        /// </summary>
+        private void ClearDownloadsAndInstalls()
+        {
+            StopDownloadsAndInstalls();
+            _downloads.Clear();
+            _downloadCancellations.Clear();
+            _fromIntegrationBridge.Clear();
+            _installs.Clear();
+        }
+
         private void StopDownloadsAndInstalls()
         {
             foreach (CancellationTokenSource cancellation in _downloadCancellations.Values)

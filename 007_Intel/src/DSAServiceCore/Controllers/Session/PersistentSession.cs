@@ -48,6 +48,7 @@ namespace DSAServiceCore.Controllers.Session
             _logging = logging;
             _results = null;
             _started = true;
+            ClearDownloadsAndInstalls();
             ISettingsRead read = new SettingsReadController();
             UserLanguage language = localization.GetUserLanguageFromLanguageSetting(read.GetLanguageSetting(), read.GetSystemDefaultLanguage());
             _logging.TraceInformation($"Session started for version {currentDsaVersion}", GetType());
