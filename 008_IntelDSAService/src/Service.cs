@@ -26,6 +26,7 @@ using System.Security.Principal;
 using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading.Tasks;
+using ISettings = DSAServiceCore.Interfaces.ISettings;
 
 namespace Intel.DSA.Service
 {

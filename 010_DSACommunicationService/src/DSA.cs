@@ -7,14 +7,14 @@ using DSAServiceCore.Controllers;
 using DSAServiceCore.Controllers.Computer;
 using DSAServiceCore.Controllers.DsaWebClient;
 using DSAServiceCore.Controllers.Session;
-using DSAServiceCore.DsaApp;
+using static DSAServiceCore.DsaApp;
 using DSAServiceCore.Interfaces;
 using DSAServiceCore.Models;
 using DSAServiceCore.WcfModels;
 
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
-using Intel.DSA.CommonCore.Global;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models;
@@ -70,7 +70,7 @@ namespace DSACommunicationService
         #region ISettings Members
         /// <summary>
         /// Every outcome of the folder dialog is reported to the web client asynchronously and also
-        /// logged. Only the Ok case changes any settings.
+        /// logged. Only the FolderSelected case changes any settings.
         /// </summary>
         public void OpenFolderDialogResult(SelectFolderResult selectFolderResult, string selectedFolder)
         {
@@ -79,12 +79,12 @@ namespace DSACommunicationService
                 switch (selectFolderResult)
                 {
                     // User successfully selected folder
-                    case SelectFolderResult.Ok:
+                    case SelectFolderResult.FolderSelected:
                         HandleFolderSelected(selectedFolder);
                         break;
 
                     // User chose invalid folder
-                    case SelectFolderResult.Invalid:
+                    case SelectFolderResult.InvalidFolderSelected:
                         // Client notifications are fire-and-forget. The WCF call returns without
                         // waiting for the web socket, and the empty catch keeps a send failure
                         // from surfacing as an unobserved task exception.
@@ -92,7 +92,7 @@ namespace DSACommunicationService
                         {
                             try
                             {
-                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.InvalidFolder,
+                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_InvalidDirectoryChosen,
                                     "User chose an invalid directory");
                             }
                             catch { }
@@ -102,12 +102,12 @@ namespace DSACommunicationService
                         break;
 
                     // User cancelled dialog
-                    case SelectFolderResult.Cancel:
+                    case SelectFolderResult.Cancelled:
                         _ = Task.Run(async () =>
                         {
                             try
                             {
-                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.Cancel,
+                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_UserCancelled,
                                     "User cancelled dialog");
                             }
                             catch { }
@@ -117,12 +117,12 @@ namespace DSACommunicationService
                         break;
 
                     // Tray failed to open folder dialog or invalid folder selected when saved
-                    case SelectFolderResult.TrayError:
+                    case SelectFolderResult.ErrorDialogOpen:
                         _ = Task.Run(async () =>
                         {
                             try
                             {
-                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.UnknownError,
+                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_ErrorOpeningDialog,
                                     "Tray failed to open dialog");
                             }
                             catch { }
@@ -132,12 +132,12 @@ namespace DSACommunicationService
                         break;
 
                     // ServiceHelper failed to call tray to open dialog
-                    case SelectFolderResult.ServiceError:
+                    case SelectFolderResult.ErrorServiceHelper:
                         _ = Task.Run(async () =>
                         {
                             try
                             {
-                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.UnknownError,
+                                await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_ErrorOpeningDialog,
                                     "SeviceHelper failed to open dialog");
                             }
                             catch { }
@@ -179,7 +179,7 @@ namespace DSACommunicationService
                 {
                     try
                     {
-                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.InvalidFolder,
+                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_InvalidDirectoryChosen,
                             "User chose an invalid directory");
                     }
                     catch { }
@@ -220,7 +220,7 @@ namespace DSACommunicationService
                 {
                     try
                     {
-                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.InvalidFolder,
+                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_InvalidDirectoryChosen,
                             "User chose an invalid directory");
                     }
                     catch { }
@@ -257,7 +257,7 @@ namespace DSACommunicationService
                 {
                     try
                     {
-                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.InvalidFolder,
+                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_InvalidDirectoryChosen,
                             "User chose an invalid directory");
                     }
                     catch { }
@@ -281,7 +281,7 @@ namespace DSACommunicationService
                 {
                     try
                     {
-                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.InvalidFolder,
+                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_InvalidDirectoryChosen,
                             "User chose an invalid directory");
                     }
                     catch { }
@@ -295,7 +295,7 @@ namespace DSACommunicationService
                 {
                     try
                     {
-                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.SaveFailed,
+                        await new WebSocketController().SendOpenDialogFolderResult(WebSocketErrorCode.OpenFolderDialog_ErrorSavingSetting,
                             "New DSA folder not saved");
                     }
                     catch { }
@@ -362,7 +362,7 @@ namespace DSACommunicationService
                 
                 // Moving stops for this folder unless the source directory is reported Safe. This
                 // also covers a source directory that no longer exists.
-                if (fileSystemSafetyController.IsDirectorySafe(oldDirectory) != PathSafetyEnum.Safe)
+                if (fileSystemSafetyController.IsDirectorySafe(oldDirectory) != PathSafetyEnum.SafeDirectory)
                 {
                     return;
                 }
@@ -373,7 +373,7 @@ namespace DSACommunicationService
                     try
                     {
                         // Ensure files aren't symlinks
-                        if (fileSystemSafetyController.IsFileSafe(file) != PathSafetyEnum.NotFound)
+                        if (fileSystemSafetyController.IsFileSafe(file) != PathSafetyEnum.SafeFile)
                         {
                             continue;
                         }
@@ -387,7 +387,7 @@ namespace DSACommunicationService
                         }
 
                         // Ensure new file directory doesn't contain a symlink
-                        if (fileSystemSafetyController.IsFileSafe(newFilePath) != PathSafetyEnum.NotFound)
+                        if (fileSystemSafetyController.IsFileSafe(newFilePath) != PathSafetyEnum.SafeFile)
                         {
                             continue;
                         }

@@ -52,6 +52,7 @@ namespace DSARestService
             HttpListener listener = _listener;
             _listener = null;
             listener?.Close();
+            Common.SafeLogInfo("REST service stopped", GetType());
         }
 
         private async Task Listen(HttpListener listener)
@@ -63,7 +64,7 @@ namespace DSARestService
                 {
                     context = await listener.GetContextAsync();
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception) when (_listener != listener)
                 {
                     return;
                 }

@@ -1,3 +1,5 @@
+using DSAServiceCore.Controllers;
+using DSAServiceCore.Controllers.DsaWebClient;
 using DSAServiceCore.Controllers.Network;
 
 namespace DSAServiceCore
@@ -9,6 +11,13 @@ namespace DSAServiceCore
         public static DownloadController Download { get; private set; }
 
         public static DownloadCacheController DownloadCache { get; private set; }
+
+        /// <summary>
+        /// The running WebSocket listener; the service sets it at start.
+        /// </summary>
+        public static WebSocketHttpListener WebSocketHttpListener { get; set; }
+
+        public static ServiceHelperClient ServiceHelper { get; } = new ServiceHelperClient();
 
         static DsaApp()
         {

@@ -59,6 +59,7 @@ namespace DSAServiceCore.Controllers.Session
         {
             _started = false;
             StopDownloadsAndInstalls();
+            _logging?.TraceInformation("Session stopped", GetType());
         }
 
         public bool IsFirstScanCompleted()

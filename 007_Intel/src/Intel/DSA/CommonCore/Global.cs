@@ -6,14 +6,14 @@ using Intel.DSA.CommonCore.Interfaces;
 namespace Intel.DSA.CommonCore
 {
     /// <summary>
-    /// Application-wide service locator. Logging and telemetry start as no-op implementations
-    /// until a program assigns its own.
+    /// Application-wide service locator. The loggers start as service loggers that a program
+    /// initializes or replaces; telemetry starts as a no-op writer.
     /// </summary>
     public static class Global
     {
-        public static ILogging Logging { get; set; } = new NoLogging();
+        public static ILogging Logging { get; set; } = new LoggingController(true);
 
-        public static ILogging NetworkLogging { get; set; } = new NoLogging();
+        public static ILogging NetworkLogging { get; set; } = new LoggingController(true);
 
         public static ITelemetry Telemetry { get; set; } = new TelemetryController();
 
