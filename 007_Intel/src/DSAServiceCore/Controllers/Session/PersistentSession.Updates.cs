@@ -162,9 +162,10 @@ namespace DSAServiceCore.Controllers.Session
 
         private async Task Download(Update update, DownloadStatus status, CancellationToken cancellationToken)
         {
-            string filename = GetDownloadFilename(update);
+            string filename = null;
             try
             {
+                filename = GetDownloadFilename(update);
                 ISettingsRead read = new SettingsReadController();
                 if (!SecurityController.VerifyDownloadUrl(update.DownloadUrl, read.GetSourceEnvironment()))
                 {
@@ -183,7 +184,10 @@ namespace DSAServiceCore.Controllers.Session
             {
                 bool cancelled = cancellationToken.IsCancellationRequested;
                 status.Status = cancelled ? DownloadState.Cancelled : DownloadState.Failed;
-                new FileSystemSafetyController(new FileSystemController()).SafeFileDelete(filename);
+                if (filename != null)
+                {
+                    new FileSystemSafetyController(new FileSystemController()).SafeFileDelete(filename);
+                }
                 if (!cancelled)
                 {
                     _logging.TraceError($"Download of {update.Id} failed", ex, GetType());
