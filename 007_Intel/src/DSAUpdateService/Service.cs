@@ -18,12 +18,11 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Controllers.Telemetry;
-using Intel.DSA.CommonCore.Controllers.NamedPipe;
-using Intel.DSA.CommonCore.Controllers.SelfUpdate;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
 using static Intel.DSA.CommonCore.Global;
+using Update = DSAUpdateCommunicationService.Update;
 
 namespace DSAUpdateService
 {
