@@ -15,7 +15,6 @@ using Windows.UI.Notifications;
 using DSATray.TrayCommunicationService;
 using System.Text.RegularExpressions;
 using Intel.DSA.CommonCore;
-using Intel.DSA.CommonCore.Services;
 using Intel.DSA.CommonCore.Models;
 using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
@@ -24,7 +23,6 @@ using Intel.DSA.CommonCore.Models.Telemetry;
 using Intel.DSA.CommonCore.Interfaces;
 using System.Threading;
 using Intel.DSA.CommonCore.Helpers;
-using Intel.DSA.CommonCore.Helpers.Serialization;
 using Intel.DSA.CommonCore.Resources;
 using System.Reflection;
 using Microsoft.Win32;
@@ -495,20 +493,20 @@ namespace DSATray
 
                 switch (notificationFrequency)
                 {
-                case NotificationFrequencyEnum.Off:
+                case NotificationFrequencyEnum.Never:
                     // do not show notification
                     notificationsOff = true;
                     break;
-                case NotificationFrequencyEnum.OnUpdates:
+                case NotificationFrequencyEnum.Immediate:
                     // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
                     minNotificationInterval += 864000000000;
                     isOnNewUpdates = true;
                     break;
-                case NotificationFrequencyEnum.OncePerDay:
+                case NotificationFrequencyEnum.Daily:
                     // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
                     minNotificationInterval += 864000000000;
                     break;
-                case NotificationFrequencyEnum.OncePerWeek:
+                case NotificationFrequencyEnum.Weekly:
                     // add 7 days in ticks (6,048,000,000,000 ticks = 7 days)
                     minNotificationInterval += 6048000000000;
                     break;

@@ -38,34 +38,34 @@ namespace DSATray.TrayCommunicationService
                         if (selectedFolder != null)
                         {
                             // Paths over 256 characters and paths equal to a system special folder
-                            // are both reported as Fail, with no path sent.
+                            // are both reported as InvalidFolderSelected, with no path sent.
                             if (selectedFolder.Length <= 256 && IsValidDirectoryChoice(selectedFolder))
                             {
-                                client.OpenFolderDialogResult(SelectFolderResult.Success, selectedFolder);
+                                client.OpenFolderDialogResult(SelectFolderResult.FolderSelected, selectedFolder);
                             }
                             else
                             {
-                                client.OpenFolderDialogResult(SelectFolderResult.Fail, null);
+                                client.OpenFolderDialogResult(SelectFolderResult.InvalidFolderSelected, null);
                             }
                         }
                         else
                         {
                             // The selector returns null when the user cancelled or did not press
                             // OK.
-                            client.OpenFolderDialogResult(SelectFolderResult.Cancel, null);
+                            client.OpenFolderDialogResult(SelectFolderResult.Cancelled, null);
                         }
                     }
                 }
                 catch (Exception exception)
                 {
                     Logging.TraceError("Failed to open folder dialog", exception, GetType(), "OpenFolderDialog");
-                    // Reporting Error is best effort. If the service cannot be reached either,
+                    // Reporting ErrorDialogOpen is best effort. If the service cannot be reached either,
                     // that second failure is ignored.
                     try
                     {
                         using (var dsa = new DsaClient())
                         {
-                            dsa.OpenFolderDialogResult(SelectFolderResult.Error, null);
+                            dsa.OpenFolderDialogResult(SelectFolderResult.ErrorDialogOpen, null);
                         }
                     }
                     catch
@@ -79,15 +79,15 @@ namespace DSATray.TrayCommunicationService
         {
             // English is the fallback when the settings cannot be read.
             string cultureSetting = "en-US";
-            LanguageSetting languageSetting = LanguageSetting.English;
-            UserLanguage defaultLanguage = UserLanguage.NotSet;
+            LanguageSetting languageSetting = LanguageSetting.En;
+            UserLanguage defaultLanguage = UserLanguage.En;
 
             try
             {
                 ISettingsRead settingsController = new SettingsReadController();
                 languageSetting = settingsController.GetLanguageSetting();
                 defaultLanguage = settingsController.GetSystemDefaultLanguage();
-                cultureSetting = Localization.GetCultureFromLanguageSetting(languageSetting, defaultLanguage);
+                cultureSetting = Intel.DSA.CommonCore.Global.Localization.GetCultureFromLanguageSetting(languageSetting, defaultLanguage);
             }
             catch (Exception ex)
             {
@@ -115,9 +115,9 @@ namespace DSATray.TrayCommunicationService
                 }
             });
 
-            // The return value comes from the settings that were read, or from the English/NotSet
+            // The return value comes from the settings that were read, or from the English (En)
             // fallbacks, even if applying the culture failed.
-            return (int)Localization.GetUserLanguageFromLanguageSetting(languageSetting, defaultLanguage);
+            return (int)Intel.DSA.CommonCore.Global.Localization.GetUserLanguageFromLanguageSetting(languageSetting, defaultLanguage);
         }
         public void RestartLogging()
         {

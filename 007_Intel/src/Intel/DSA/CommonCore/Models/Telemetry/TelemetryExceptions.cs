@@ -45,6 +45,11 @@ namespace Intel.DSA.CommonCore.Models.Telemetry
         public NoVersionFromConfigurationDataException(string message) : base(message) { }
     }
 
+    public class ServiceEndpointUnavailableException : Exception
+    {
+        public ServiceEndpointUnavailableException() { }
+    }
+
     public class StaleDataFromDownloadCacheException : Exception
     {
         public StaleDataFromDownloadCacheException(string message) : base(message) { }
