@@ -81,10 +81,10 @@ namespace DSAServiceCore.Controllers.Session
             foreach (var download in _downloads)
             {
                 DownloadStatus status = download.Value;
-                if (status.Status == DownloadState.Downloading && _results?.Updates.FirstOrDefault(u => u.Id == download.Key) is Update update
-                    && File.Exists(GetDownloadFilename(update)))
+                if (status.Status == DownloadState.Downloading && _results?.Updates.FirstOrDefault(u => u.Id == download.Key) is Update update)
                 {
-                    status.BytesDownloaded = (ulong)new FileInfo(GetDownloadFilename(update)).Length;
+                    var file = new FileInfo(GetDownloadFilename(update));
+                    status.BytesDownloaded = file.Exists ? (ulong)file.Length : 0;
                 }
                 progress[download.Key] = new DownloadStatus { Status = status.Status, Size = status.Size, BytesDownloaded = status.BytesDownloaded };
             }
