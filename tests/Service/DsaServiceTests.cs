@@ -103,3 +103,28 @@ namespace Tests.Service
         }
     }
 }
+
+namespace Tests.Service
+{
+    public class InstallCleanupTests : TestEnvironment
+    {
+        [Fact]
+        public void OldDownloadsAndTheSelfUpdateInstallerAreRemoved()
+        {
+            string downloads = System.IO.Path.Combine(DsaDirectory, "Downloads");
+            string old = System.IO.Path.Combine(downloads, "old.exe");
+            string recent = System.IO.Path.Combine(downloads, "recent.exe");
+            System.IO.File.WriteAllText(old, "old");
+            System.IO.File.SetLastWriteTimeUtc(old, DateTime.UtcNow.AddDays(-8));
+            System.IO.File.WriteAllText(recent, "recent");
+            string installer = DSAUpdateCommunicationService.Update.GetDownloadedInstallerFilename();
+            System.IO.File.WriteAllText(installer, "installer");
+
+            new DSAServiceCore.Controllers.Uninstall().InstallCleanup();
+
+            Assert.False(System.IO.File.Exists(old));
+            Assert.True(System.IO.File.Exists(recent));
+            Assert.False(System.IO.File.Exists(installer));
+        }
+    }
+}
