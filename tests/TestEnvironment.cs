@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Microsoft.Win32;
 using Xunit;
@@ -16,7 +17,8 @@ namespace Tests
     public abstract class TestEnvironment
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "dsa-tests-" + Guid.NewGuid().ToString("N"));
-        public const string SettingsKey = @"Software\Intel\Driver and Support Assistant\Settings";
+        public static readonly string SettingsKey = (string)typeof(SettingsSourceController)
+            .GetField("SETTINGS_SUB_KEY", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
 
         static TestEnvironment()
         {
