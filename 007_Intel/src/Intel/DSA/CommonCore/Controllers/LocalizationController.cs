@@ -78,14 +78,7 @@ namespace Intel.DSA.CommonCore.Controllers
         /// </summary>
         public UserLanguage GetUserLanguageFromSystemDefault()
         {
-            try
-            {
-                return GetUserLanguageFromCultureName(CultureInfo.InstalledUICulture.Name);
-            }
-            catch (ArgumentException)
-            {
-                return UserLanguage.En;
-            }
+            return GetUserLanguageOrEnglish(CultureInfo.InstalledUICulture.Name);
         }
 
         /// <summary>
@@ -93,30 +86,12 @@ namespace Intel.DSA.CommonCore.Controllers
         /// </summary>
         public UserLanguage GetUserLanguageFromUriPath(string language, string country)
         {
-            try
-            {
-                return GetUserLanguageFromCultureName(string.IsNullOrWhiteSpace(country) ? language : language + "-" + country);
-            }
-            catch (ArgumentException)
-            {
-                return UserLanguage.En;
-            }
+            return GetUserLanguageOrEnglish(string.IsNullOrWhiteSpace(country) ? language : language + "-" + country);
         }
 
         public UserLanguage GetUserLanguageFromLanguageSetting(LanguageSetting languageSetting, string currentCultureName)
         {
-            if (languageSetting != LanguageSetting.SystemDefault)
-            {
-                return (UserLanguage)languageSetting;
-            }
-            try
-            {
-                return GetUserLanguageFromCultureName(currentCultureName);
-            }
-            catch (ArgumentException)
-            {
-                return UserLanguage.En;
-            }
+            return languageSetting == LanguageSetting.SystemDefault ? GetUserLanguageOrEnglish(currentCultureName) : (UserLanguage)languageSetting;
         }
 
         public UserLanguage GetUserLanguageFromLanguageSetting(LanguageSetting languageSetting, UserLanguage systemDefaultLanguage)
@@ -143,6 +118,21 @@ namespace Intel.DSA.CommonCore.Controllers
         {
             string pattern = CultureInfo.GetCultureInfo(_cultureNames[userLanguage]).DateTimeFormat.LongDatePattern;
             return Regex.Replace(pattern, @"d{4}[,.]?\s*", string.Empty).Trim(' ', ',');
+        }
+
+        /// <summary>
+        /// The culture's language, or English when it is not supported.
+        /// </summary>
+        private UserLanguage GetUserLanguageOrEnglish(string cultureName)
+        {
+            try
+            {
+                return GetUserLanguageFromCultureName(cultureName);
+            }
+            catch (ArgumentException)
+            {
+                return UserLanguage.En;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Interfaces;
+using Intel.DSA.CommonCore.Interop;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -27,12 +28,12 @@ namespace Intel.DSA.CommonCore.Helpers
 
         public static IBuildKind BuildKind { get; } = new BuildKindController();
 
-        public static bool IsWin10 => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 10;
+        public static bool IsWin10 => Kernel32Wrapper.IsWindows && Environment.OSVersion.Version.Major >= 10;
 
         /// <summary>
         /// Windows 7 is NT 6.1; Windows 8 is 6.2.
         /// </summary>
-        public static bool IsWin7OrOlder => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version < new Version(6, 2);
+        public static bool IsWin7OrOlder => Kernel32Wrapper.IsWindows && Environment.OSVersion.Version < new Version(6, 2);
 
         /// <summary>
         /// The native Program Files folder, also from a 32-bit process.

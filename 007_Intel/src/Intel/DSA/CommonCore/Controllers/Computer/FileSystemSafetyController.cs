@@ -118,22 +118,19 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
         public bool IsValidDirectoryWriteAccess(string directory, out string error)
         {
-            if (IsDirectorySafe(directory) != PathSafetyEnum.SafeDirectory || !_fileSystem.DirectoryExists(directory))
-            {
-                error = $"{directory} is not a safe existing directory";
-                return false;
-            }
-            return _fileSystem.HasWriteAccess(directory, out error);
+            return IsSafeExistingDirectory(directory, out error) && _fileSystem.HasWriteAccess(directory, out error);
         }
 
         public bool IsValidDirectoryReadAccess(string directory, out string error)
         {
-            if (IsDirectorySafe(directory) != PathSafetyEnum.SafeDirectory || !_fileSystem.DirectoryExists(directory))
-            {
-                error = $"{directory} is not a safe existing directory";
-                return false;
-            }
-            return _fileSystem.HasReadAccess(directory, out error);
+            return IsSafeExistingDirectory(directory, out error) && _fileSystem.HasReadAccess(directory, out error);
+        }
+
+        private bool IsSafeExistingDirectory(string directory, out string error)
+        {
+            bool safe = IsDirectorySafe(directory) == PathSafetyEnum.SafeDirectory && _fileSystem.DirectoryExists(directory);
+            error = safe ? null : $"{directory} is not a safe existing directory";
+            return safe;
         }
 
         /// <summary>
