@@ -20,9 +20,10 @@ namespace DSAServiceCore.Controllers
             try
             {
                 IFileSystemSafety safety = new FileSystemSafetyController(new FileSystemController());
-                if (safety.SafeFileDelete(Update.GetDownloadedInstallerFilename()))
+                string installer = Update.GetDownloadedInstallerFilename();
+                if (safety.SafeFileDelete(installer))
                 {
-                    Common.SafeLogInfo($"Deleted {Update.GetDownloadedInstallerFilename()}", GetType());
+                    Common.SafeLogInfo($"Deleted {installer}", GetType());
                 }
 
                 string downloads = new SettingsReadController().GetDsaDownloadDirectory();
