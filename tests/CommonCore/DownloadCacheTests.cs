@@ -43,6 +43,20 @@ namespace Tests.CommonCore
         }
 
         [Fact]
+        public void AnEmptyOrNullCacheFileIsAnEmptyCache()
+        {
+            string file = Path.Combine(DsaDirectory, "Data", "download-cache.json");
+            foreach (string content in new[] { "", "null" })
+            {
+                File.WriteAllText(file, content);
+                var cache = new DownloadCacheController();
+                Assert.Null(cache.GetBytes(First));
+                cache.UpdateCache(First, new byte[] { 1 }, DateTimeOffset.UtcNow);
+                Assert.Equal(new byte[] { 1 }, new DownloadCacheController().GetBytes(First).Contents);
+            }
+        }
+
+        [Fact]
         public void RemovedEntriesAreGoneFromMemoryAndFile()
         {
             var cache = new DownloadCacheController();

@@ -72,6 +72,10 @@ namespace Tests.CommonCore
         [Fact]
         public void TheFallbackFlagOverridesTheStoredDirectory()
         {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(SettingsKey, false);
+            Settings.SaveFlagSetting(SettingsReadController.DSA_DIRECTORY_FALLBACK_SETTING_NAME, true);
+            Assert.True(Settings.GetFlag(SettingsReadController.DSA_DIRECTORY_FALLBACK_SETTING_NAME));
+            Settings.SaveStringSetting(SettingsReadController.DSA_DIRECTORY_SETTING_NAME, DsaDirectory);
             Settings.SaveFlagSetting(SettingsReadController.DSA_DIRECTORY_FALLBACK_SETTING_NAME, true);
             Assert.Equal(SettingsReadController.DsaDirectoryFallback, _read.GetDsaDirectory());
             Assert.Equal(DsaDirectory, _read.GetDsaDirectoryNoFallback());

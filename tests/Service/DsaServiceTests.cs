@@ -118,6 +118,7 @@ namespace Tests.Service
             System.IO.File.SetLastWriteTimeUtc(old, DateTime.UtcNow.AddDays(-8));
             System.IO.File.WriteAllText(recent, "recent");
             string installer = DSAUpdateCommunicationService.Update.GetDownloadedInstallerFilename();
+            Assert.Equal(downloads, System.IO.Path.GetDirectoryName(installer));
             System.IO.File.WriteAllText(installer, "installer");
 
             new DSAServiceCore.Controllers.Uninstall().InstallCleanup();

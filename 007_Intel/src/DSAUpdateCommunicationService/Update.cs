@@ -174,7 +174,7 @@ namespace DSAUpdateCommunicationService
 
         public static string GetDownloadedInstallerFilename()
         {
-            return Path.Combine(Path.GetTempPath(), "IDSAUpdate.exe");
+            return Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), "IDSAUpdate.exe");
         }
 
         public async Task<bool> DownloadInstaller(SourceEnvironment env, Version installedVersion, string downloadFilename)

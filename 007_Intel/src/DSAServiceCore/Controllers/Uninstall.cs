@@ -8,7 +8,7 @@ using Intel.DSA.CommonCore.Interfaces;
 namespace DSAServiceCore.Controllers
 {
     /// <summary>
-    /// Removes what installs leave behind: the self-update installer in the temp folder and
+    /// Removes what installs leave behind: the self-update installer and
     /// downloaded update files older than a week.
     /// </summary>
     public class Uninstall

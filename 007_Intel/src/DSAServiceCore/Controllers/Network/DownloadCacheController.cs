@@ -21,6 +21,7 @@ namespace DSAServiceCore.Controllers.Network
         private readonly ISettingsRead _readOnlySettings;
         private const string BINARY_TYPE = "BASE64";
         private const string _cacheFileName = "download-cache.json";
+        private static readonly object _persistentCacheFileLock = new object();
         /// <summary>
         /// Negative because it is added to the current time: an entry last retrieved more than
         /// seven days before now counts as stale.
@@ -116,9 +117,8 @@ namespace DSAServiceCore.Controllers.Network
                     using (StreamReader streamReader = new StreamReader(cachePath))
                     {
                         string items = streamReader.ReadToEnd();
-                        // Can return null when the file's JSON is the literal null; callers
-                        // iterate the result directly.
-                        return JsonConvert.DeserializeObject<List<PersistentDownloadCacheItem>>(items);
+                        // An empty file or the literal null deserializes to null: an empty cache.
+                        return JsonConvert.DeserializeObject<List<PersistentDownloadCacheItem>>(items) ?? new List<PersistentDownloadCacheItem>();
                     }
                 }
                 else
@@ -173,8 +173,8 @@ namespace DSAServiceCore.Controllers.Network
 
         /// <summary>
         /// Read, modify, write on the whole file: it loads the file, drops non-binary and stale
-        /// records and any old record for this URI, then appends the new one. Two callers running
-        /// at once can overwrite each other's changes.
+        /// records and any old record for this URI, then appends the new one. The file lock keeps
+        /// two callers from overwriting each other's changes.
         /// </summary>
         private void UpdatePersistentCacheEntry(string uri, string contentType, string content, DateTimeOffset lastModified, DateTimeOffset lastRetrieved)
         {
@@ -188,22 +188,25 @@ namespace DSAServiceCore.Controllers.Network
                     LastModified = lastModified,
                     LastRetrieved = lastRetrieved
                 };
-                List<PersistentDownloadCacheItem> persistentDownloadCacheItems = GetPersistentDownloadCacheFromFile();
-                // Pruning happens only when an entry is written, so stale records stay in the file
-                // until the next update.
-                RemoveUnusedContentTypes(persistentDownloadCacheItems);
-                RemoveOldEntries(persistentDownloadCacheItems);
-                // remove old entry for this uri
-                for (int i = persistentDownloadCacheItems.Count - 1; i >= 0; i--)
+                lock (_persistentCacheFileLock)
                 {
-                    if (persistentDownloadCacheItems[i].Uri == uri)
+                    List<PersistentDownloadCacheItem> persistentDownloadCacheItems = GetPersistentDownloadCacheFromFile();
+                    // Pruning happens only when an entry is written, so stale records stay in the file
+                    // until the next update.
+                    RemoveUnusedContentTypes(persistentDownloadCacheItems);
+                    RemoveOldEntries(persistentDownloadCacheItems);
+                    // remove old entry for this uri
+                    for (int i = persistentDownloadCacheItems.Count - 1; i >= 0; i--)
                     {
-                        persistentDownloadCacheItems.RemoveAt(i);
+                        if (persistentDownloadCacheItems[i].Uri == uri)
+                        {
+                            persistentDownloadCacheItems.RemoveAt(i);
+                        }
                     }
+                    // add this entry to the cache
+                    persistentDownloadCacheItems.Add(item);
+                    SavePersistentDownloadCacheToFile(persistentDownloadCacheItems);
                 }
-                // add this entry to the cache
-                persistentDownloadCacheItems.Add(item);
-                SavePersistentDownloadCacheToFile(persistentDownloadCacheItems);
             }
             catch (Exception ex)
             {
@@ -260,9 +263,12 @@ namespace DSAServiceCore.Controllers.Network
             try
             {
                 // remove old entry for this uri
-                List<PersistentDownloadCacheItem> persistentDownloadCacheItems = GetPersistentDownloadCacheFromFile();
-                persistentDownloadCacheItems.RemoveAll(x => x.Uri == uriString);
-                SavePersistentDownloadCacheToFile(persistentDownloadCacheItems);
+                lock (_persistentCacheFileLock)
+                {
+                    List<PersistentDownloadCacheItem> persistentDownloadCacheItems = GetPersistentDownloadCacheFromFile();
+                    persistentDownloadCacheItems.RemoveAll(x => x.Uri == uriString);
+                    SavePersistentDownloadCacheToFile(persistentDownloadCacheItems);
+                }
 
                 if (!_downloadCache.TryRemove(uriString, out _))
                 {

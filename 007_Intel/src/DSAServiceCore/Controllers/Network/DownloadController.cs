@@ -40,13 +40,13 @@ namespace DSAServiceCore.Controllers.Network
         public string DsaUserAgent
         {
             get => _dsaUserAgent;
-            // Adds another product token to every client on each assignment, so setting this twice
-            // leaves two DSA tokens in the User-Agent.
+            // Replaces the DSA product token of every client, so only the latest value is sent.
             set
             {
                 _dsaUserAgent = $"DSA {value}";
                 foreach (HttpClient httpClient in HttpClients)
                 {
+                    httpClient.DefaultRequestHeaders.UserAgent.Clear();
                     // this approach adds a separate DSA header to the useragent string - this avoids parsing it on the server side
                     httpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("DSA", value));
                 }
@@ -293,9 +293,13 @@ namespace DSAServiceCore.Controllers.Network
                         long bytesReceived = 0;
                         do
                         {
-                            // A read of zero before Content-Length is reached keeps looping,
-                            // because the loop stops only on byte count or cancellation.
+                            // A read of zero means the server closed the connection; the size
+                            // check below then fails the download.
                             int readCount = contentStream.Read(buffer, 0, buffer.Length);
+                            if (readCount == 0)
+                            {
+                                break;
+                            }
                             if (readCount + fileCachePointer > DOWNLOAD_CACHE_SIZE)
                             {
                                 fileStream.Write(fileCache.ToArray(), 0, fileCachePointer);

@@ -388,7 +388,8 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             }
             catch (Exception exc)
             {
-                Global.Logging.TraceError("Unable to get DsaDirectoryFallback setting", exc, GetType(), nameof(GetDsaDirectoryFallback));
+                if (Global.Logging != null && Global.Logging.IsActive)
+                    Global.Logging.TraceError("Unable to get DsaDirectoryFallback setting", exc, GetType(), nameof(GetDsaDirectoryFallback));
                 return false;
             }
         }

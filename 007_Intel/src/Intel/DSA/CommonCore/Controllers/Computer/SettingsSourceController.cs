@@ -106,7 +106,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
         private void CreateFlag(string key)
         {
-            // Unlike SetSettingValue, this does not create the key first.
+            Global.Registry.CreateKeyIfNotExist(RegistryHive.LocalMachine, SETTINGS_SUB_KEY);
             Global.Registry.SetStringValue(RegistryHive.LocalMachine, SETTINGS_SUB_KEY, key, "True");
         }
 

@@ -101,7 +101,8 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                 {
                     // All instances are loaded when the class is built, so a WmiClass is a
                     // snapshot taken at that time.
-                    foreach (ManagementBaseObject managementBaseObject in wmiSearcher.Get())
+                    using ManagementObjectCollection managementObjectCollection = wmiSearcher.Get();
+                    foreach (ManagementBaseObject managementBaseObject in managementObjectCollection)
                     {
                         if (managementBaseObject is ManagementObject wmiManagementObject)
                         {
@@ -661,11 +662,12 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             }
 
             List<WmiInstance> wmiInstances = null;
+            string queryKey = namespaceName + "|" + instanceNameProperty + "|" + queryString;
 
             // Already did this query before?
-            if (_queries.ContainsKey(queryString))
+            if (_queries.ContainsKey(queryKey))
             {
-                wmiInstances = _queries[queryString];
+                wmiInstances = _queries[queryKey];
             }
             else
             {
@@ -679,7 +681,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                     // Build the instances
                     using (var wmiSearcher = new ManagementObjectSearcher(wmiNamespace.ManagementScope, objectQuery))
                     {
-                        ManagementObjectCollection managementObjectCollection = wmiSearcher.Get();
+                        using ManagementObjectCollection managementObjectCollection = wmiSearcher.Get();
 
                         // An empty result returns null instead of an empty list and is not cached,
                         // so it runs again on the next call.
@@ -703,9 +705,9 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                             {
                                 // The key was absent above; the check guards against a result
                                 // stored while the query ran.
-                                if (!_queries.ContainsKey(queryString))
+                                if (!_queries.ContainsKey(queryKey))
                                 {
-                                    _queries.Add(queryString, wmiInstances);
+                                    _queries.Add(queryKey, wmiInstances);
                                 }
                             }
                             catch (Exception ex)

@@ -134,7 +134,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
                 return;
             }
 
-            TelemetryModels.TelemetryEventAppUpgrade telEventAppUpgrade = new TelemetryModels.TelemetryEventAppUpgrade("0.9.0.0", upgradeResult, source, _dsaVersion);
+            TelemetryModels.TelemetryEventAppUpgrade telEventAppUpgrade = new TelemetryModels.TelemetryEventAppUpgrade(previousVersion, upgradeResult, source, _dsaVersion);
             string eventData = ConvertTelemetryObjectToEventSafeXml(telEventAppUpgrade);
             _telemetryWriter.WriteEvent(eventData, telEventAppUpgrade.EventId);
         }
