@@ -294,7 +294,7 @@ namespace DSATray
             {
                 Global.Logging = new NoLogging();
             }
-            Global.Logging.TraceInformation("Started version " + Common.DsaVersionString, GetType(), "InitLogging");
+            Global.Logging.TraceInformation("Started version " + Assembly.GetExecutingAssembly().GetName().Version, GetType(), "InitLogging");
         }
 
         private void SetCulture()
@@ -424,196 +424,124 @@ namespace DSATray
             // in telemetry once again.
             _pollingFailedEndpointMissing = false;
 
-            // available updates >= 0 means a scan state is available
-            if (lastCheckDetails.AvailableUpdates >= 0)
+            // A failure while updating the icon or notifying is logged, and the next check is
+            // still queued below.
+            try
             {
-                // update icon
-                Dispatcher.Invoke(new Action(() =>
+                // available updates >= 0 means a scan state is available
+                if (lastCheckDetails.AvailableUpdates >= 0)
                 {
-                    _notifyIconComponent.ToolTip = GetToolTipText(lastCheckDetails.AvailableUpdates);
-                    if (lastCheckDetails.AvailableUpdates > 0)
+                    // update icon
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        // The state is written every poll, but only a change is logged, to keep
-                        // the log at one line per transition.
-                        if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.UpdatesAvailable)
+                        _notifyIconComponent.ToolTip = GetToolTipText(lastCheckDetails.AvailableUpdates);
+                        if (lastCheckDetails.AvailableUpdates > 0)
                         {
-                            Global.Logging.TraceInformation("Setting icon to updates available", GetType(), "CheckForNewScan");
+                            // The state is written every poll, but only a change is logged, to keep
+                            // the log at one line per transition.
+                            if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.UpdatesAvailable)
+                            {
+                                Global.Logging.TraceInformation("Setting icon to updates available", GetType(), "CheckForNewScan");
+                            }
+                            ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.UpdatesAvailable;
                         }
-                        ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.UpdatesAvailable;
-                    }
-                    else
-                    {
-                        if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.UpToDate)
+                        else
                         {
-                            Global.Logging.TraceInformation("Setting icon to up to date", GetType(), "CheckForNewScan");
+                            if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.UpToDate)
+                            {
+                                Global.Logging.TraceInformation("Setting icon to up to date", GetType(), "CheckForNewScan");
+                            }
+                            ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.UpToDate;
                         }
-                        ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.UpToDate;
-                    }
-                }));
+                    }));
                 
-                // The notification clock starts from the higher of the in-memory fallback and the
-                // registry value, so a registry read failure or a stale registry value never moves
-                // it backwards.
-                long lastNotifiedTicks = _lastNotifiedFallback;
+                    // The notification clock starts from the higher of the in-memory fallback and the
+                    // registry value, so a registry read failure or a stale registry value never moves
+                    // it backwards.
+                    long lastNotifiedTicks = _lastNotifiedFallback;
 
-                // get lastNotified from registry
-                try
-                {
-                    //read latest value from registry if it's there, otherwise the value we've defaulted to is what we're going to go with
-                    string lastNotifiedRegValue = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified");
-                    if (!string.IsNullOrEmpty(lastNotifiedRegValue))
+                    // get lastNotified from registry
+                    try
                     {
-                        long lastNotifiedTicksReg;
-                        // A registry value that does not parse, or is older than what this process
-                        // already recorded, is ignored; the fallback still advances when another
-                        // writer stored a newer time.
-                        if (long.TryParse(lastNotifiedRegValue, out lastNotifiedTicksReg) && lastNotifiedTicksReg > _lastNotifiedFallback)
+                        //read latest value from registry if it's there, otherwise the value we've defaulted to is what we're going to go with
+                        string lastNotifiedRegValue = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified");
+                        if (!string.IsNullOrEmpty(lastNotifiedRegValue))
                         {
-                            lastNotifiedTicks = lastNotifiedTicksReg;
-                            _lastNotifiedFallback = lastNotifiedTicksReg;
-                        }
-                    }
-                    //else use the fallback, which was either loaded as a fallback previously or was default now
-                }
-                catch
-                {
-                    // keep the fallback value
-                }
-
-                ISettingsRead settingsReadController = new SettingsReadController();
-                NotificationFrequencyEnum notificationFrequency = settingsReadController.GetNotificationFrequency();
-
-                // Despite its name this holds the earliest tick at which the next notification may
-                // appear: last notified plus the frequency window. With no earlier notification it
-                // starts at DateTime.MinValue.Ticks (zero), so the first eligible scan notifies at
-                // once.
-                long minNotificationInterval = lastNotifiedTicks;
-                bool notificationsOff = false;
-                bool isOnNewUpdates = false;
-
-                switch (notificationFrequency)
-                {
-                case NotificationFrequencyEnum.Never:
-                    // do not show notification
-                    notificationsOff = true;
-                    break;
-                case NotificationFrequencyEnum.Immediate:
-                    // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
-                    minNotificationInterval += 864000000000;
-                    isOnNewUpdates = true;
-                    break;
-                case NotificationFrequencyEnum.Daily:
-                    // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
-                    minNotificationInterval += 864000000000;
-                    break;
-                case NotificationFrequencyEnum.Weekly:
-                    // add 7 days in ticks (6,048,000,000,000 ticks = 7 days)
-                    minNotificationInterval += 6048000000000;
-                    break;
-                }
-
-                // Nothing is shown while the scan reports zero updates and no custom
-                // notifications, even when the interval has passed, so the clock keeps its old
-                // value until there is something to say.
-                if (!notificationsOff && (lastCheckDetails.AvailableUpdates > 0 || lastCheckDetails.Notifications.Count > 0))
-                {
-                    // interval check
-                    if (DateTime.UtcNow.Ticks > minNotificationInterval)
-                    {
-                        Global.Logging.TraceInformation(string.Format("lastCheckDetails.AvailableUpdates: {0}", lastCheckDetails.AvailableUpdates), GetType(), "CheckForNewScan");
-                        Global.Logging.TraceInformation(string.Format("lastCheckDetails.Notifications: {0}", lastCheckDetails.Notifications.Count), GetType(), "CheckForNewScan");
-                        Global.Logging.TraceInformation(string.Format("lastNotifiedTicks: {0} ({1})", lastNotifiedTicks, lastNotifiedTicks == DateTime.MinValue.Ticks ? "never" : string.Format("{0} (UTC)", new DateTime(lastNotifiedTicks, DateTimeKind.Utc))), GetType(), "CheckForNewScan");
-                        
-                        // The fallback is set before NotifyUser so that a failure while showing
-                        // the toast still counts as notified in memory and does not trigger a
-                        // retry on every poll.
-                        _lastNotifiedFallback = DateTime.UtcNow.Ticks;
-
-                        NotifyUser(lastCheckDetails.AvailableUpdates, lastCheckDetails.Notifications);
-                        
-                        try
-                        {
-                            // update lastNotified* regardless of whether we will display notification or not
-                            SetLastNotified(_lastNotifiedFallback.ToString());
-                            // The stored ids come from AllUpdateIds, while the comparison below
-                            // reads NotHiddenUpdateIds; hidden updates stored here therefore also
-                            // count as already seen.
-                            SetUpdateIds(lastCheckDetails.AllUpdateIds);
-                        }
-                        catch
-                        {
-                            // unable to update registry
-                        }
-                    }
-                    else if (isOnNewUpdates)
-                    {
-                        // read update ids from fallback, and then reg (so we're using either previous fallback or latest reg state)
-                        string lastUpdateIds = _updateIdsFallback;
-                        try
-                        {
-                            string updateIds = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds");
-                            if (!string.IsNullOrEmpty(updateIds))
+                            long lastNotifiedTicksReg;
+                            // A registry value that does not parse, or is older than what this process
+                            // already recorded, is ignored; the fallback still advances when another
+                            // writer stored a newer time.
+                            if (long.TryParse(lastNotifiedRegValue, out lastNotifiedTicksReg) && lastNotifiedTicksReg > _lastNotifiedFallback)
                             {
-                                lastUpdateIds = updateIds;
-                                _updateIdsFallback = updateIds;
+                                lastNotifiedTicks = lastNotifiedTicksReg;
+                                _lastNotifiedFallback = lastNotifiedTicksReg;
                             }
                         }
-                        catch
-                        {
-                            // unable to get updateIds value from registry
-                        }
+                        //else use the fallback, which was either loaded as a fallback previously or was default now
+                    }
+                    catch
+                    {
+                        // keep the fallback value
+                    }
 
-                        // check for new updates
-                        bool hasNewUpdates = true;
-                        if (!string.IsNullOrEmpty(lastUpdateIds))
-                        {
-                            // Both lists are semicolon separated with an optional trailing
-                            // semicolon, for example "a;b;" becomes ["a","b"]. An empty
-                            // NotHiddenUpdateIds becomes [""], which is new only if the cached
-                            // list has no empty entry.
-                            string[] currentUpdateIds = lastCheckDetails.NotHiddenUpdateIds.TrimEnd(new char[] { ';' }).Split(new char[] { ';' });
-                            string[] cachedUpdateIds = lastUpdateIds.TrimEnd(new char[] { ';' }).Split(new char[] { ';' });
+                    ISettingsRead settingsReadController = new SettingsReadController();
+                    NotificationFrequencyEnum notificationFrequency = settingsReadController.GetNotificationFrequency();
 
-                            // A single current id missing from the cached list is enough to
-                            // notify; ids that vanished since the last notification never trigger
-                            // one.
-                            hasNewUpdates = false;
-                            foreach (string currentUpdateId in currentUpdateIds)
-                            {
-                                bool isCached = false;
-                                foreach (string cachedUpdateId in cachedUpdateIds)
-                                {
-                                    if (currentUpdateId == cachedUpdateId)
-                                    {
-                                        isCached = true;
-                                    }
-                                }
-                                if (!isCached)
-                                {
-                                    hasNewUpdates = true;
-                                    break;
-                                }
-                            }
-                        }
+                    // Despite its name this holds the earliest tick at which the next notification may
+                    // appear: last notified plus the frequency window. With no earlier notification it
+                    // starts at DateTime.MinValue.Ticks (zero), so the first eligible scan notifies at
+                    // once.
+                    long minNotificationInterval = lastNotifiedTicks;
+                    bool notificationsOff = false;
+                    bool isOnNewUpdates = false;
 
+                    switch (notificationFrequency)
+                    {
+                    case NotificationFrequencyEnum.Never:
+                        // do not show notification
+                        notificationsOff = true;
+                        break;
+                    case NotificationFrequencyEnum.Immediate:
+                        // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
+                        minNotificationInterval += 864000000000;
+                        isOnNewUpdates = true;
+                        break;
+                    case NotificationFrequencyEnum.Daily:
+                        // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
+                        minNotificationInterval += 864000000000;
+                        break;
+                    case NotificationFrequencyEnum.Weekly:
+                        // add 7 days in ticks (6,048,000,000,000 ticks = 7 days)
+                        minNotificationInterval += 6048000000000;
+                        break;
+                    }
 
-                        if (hasNewUpdates)
+                    // Nothing is shown while the scan reports zero updates and no custom
+                    // notifications, even when the interval has passed, so the clock keeps its old
+                    // value until there is something to say.
+                    if (!notificationsOff && (lastCheckDetails.AvailableUpdates > 0 || lastCheckDetails.Notifications.Count > 0))
+                    {
+                        // interval check
+                        if (DateTime.UtcNow.Ticks > minNotificationInterval)
                         {
                             Global.Logging.TraceInformation(string.Format("lastCheckDetails.AvailableUpdates: {0}", lastCheckDetails.AvailableUpdates), GetType(), "CheckForNewScan");
+                            Global.Logging.TraceInformation(string.Format("lastCheckDetails.Notifications: {0}", lastCheckDetails.Notifications.Count), GetType(), "CheckForNewScan");
                             Global.Logging.TraceInformation(string.Format("lastNotifiedTicks: {0} ({1})", lastNotifiedTicks, lastNotifiedTicks == DateTime.MinValue.Ticks ? "never" : string.Format("{0} (UTC)", new DateTime(lastNotifiedTicks, DateTimeKind.Utc))), GetType(), "CheckForNewScan");
-
+                        
+                            // The fallback is set before NotifyUser so that a failure while showing
+                            // the toast still counts as notified in memory and does not trigger a
+                            // retry on every poll.
                             _lastNotifiedFallback = DateTime.UtcNow.Ticks;
-                            // The in-memory baseline takes the not-hidden ids, while the registry
-                            // below receives all ids, so the two baselines can differ until the
-                            // next registry read replaces the fallback.
-                            _updateIdsFallback = lastCheckDetails.NotHiddenUpdateIds;
 
                             NotifyUser(lastCheckDetails.AvailableUpdates, lastCheckDetails.Notifications);
-                            
+                        
                             try
                             {
                                 // update lastNotified* regardless of whether we will display notification or not
                                 SetLastNotified(_lastNotifiedFallback.ToString());
+                                // The stored ids come from AllUpdateIds, while the comparison below
+                                // reads NotHiddenUpdateIds; hidden updates stored here therefore also
+                                // count as already seen.
                                 SetUpdateIds(lastCheckDetails.AllUpdateIds);
                             }
                             catch
@@ -621,20 +549,101 @@ namespace DSATray
                                 // unable to update registry
                             }
                         }
+                        else if (isOnNewUpdates)
+                        {
+                            // read update ids from fallback, and then reg (so we're using either previous fallback or latest reg state)
+                            string lastUpdateIds = _updateIdsFallback;
+                            try
+                            {
+                                string updateIds = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds");
+                                if (!string.IsNullOrEmpty(updateIds))
+                                {
+                                    lastUpdateIds = updateIds;
+                                    _updateIdsFallback = updateIds;
+                                }
+                            }
+                            catch
+                            {
+                                // unable to get updateIds value from registry
+                            }
+
+                            // check for new updates
+                            bool hasNewUpdates = true;
+                            if (!string.IsNullOrEmpty(lastUpdateIds))
+                            {
+                                // Both lists are semicolon separated with an optional trailing
+                                // semicolon, for example "a;b;" becomes ["a","b"]. An empty
+                                // NotHiddenUpdateIds becomes [""], which is new only if the cached
+                                // list has no empty entry.
+                                string[] currentUpdateIds = lastCheckDetails.NotHiddenUpdateIds.TrimEnd(new char[] { ';' }).Split(new char[] { ';' });
+                                string[] cachedUpdateIds = lastUpdateIds.TrimEnd(new char[] { ';' }).Split(new char[] { ';' });
+
+                                // A single current id missing from the cached list is enough to
+                                // notify; ids that vanished since the last notification never trigger
+                                // one.
+                                hasNewUpdates = false;
+                                foreach (string currentUpdateId in currentUpdateIds)
+                                {
+                                    bool isCached = false;
+                                    foreach (string cachedUpdateId in cachedUpdateIds)
+                                    {
+                                        if (currentUpdateId == cachedUpdateId)
+                                        {
+                                            isCached = true;
+                                        }
+                                    }
+                                    if (!isCached)
+                                    {
+                                        hasNewUpdates = true;
+                                        break;
+                                    }
+                                }
+                            }
+
+
+                            if (hasNewUpdates)
+                            {
+                                Global.Logging.TraceInformation(string.Format("lastCheckDetails.AvailableUpdates: {0}", lastCheckDetails.AvailableUpdates), GetType(), "CheckForNewScan");
+                                Global.Logging.TraceInformation(string.Format("lastNotifiedTicks: {0} ({1})", lastNotifiedTicks, lastNotifiedTicks == DateTime.MinValue.Ticks ? "never" : string.Format("{0} (UTC)", new DateTime(lastNotifiedTicks, DateTimeKind.Utc))), GetType(), "CheckForNewScan");
+
+                                _lastNotifiedFallback = DateTime.UtcNow.Ticks;
+                                // The in-memory baseline takes the not-hidden ids, while the registry
+                                // below receives all ids, so the two baselines can differ until the
+                                // next registry read replaces the fallback.
+                                _updateIdsFallback = lastCheckDetails.NotHiddenUpdateIds;
+
+                                NotifyUser(lastCheckDetails.AvailableUpdates, lastCheckDetails.Notifications);
+                            
+                                try
+                                {
+                                    // update lastNotified* regardless of whether we will display notification or not
+                                    SetLastNotified(_lastNotifiedFallback.ToString());
+                                    SetUpdateIds(lastCheckDetails.AllUpdateIds);
+                                }
+                                catch
+                                {
+                                    // unable to update registry
+                                }
+                            }
+                        }
                     }
                 }
-            }
-            else
-            {
-                Dispatcher.Invoke(new Action(() =>
+                else
                 {
-                    _notifyIconComponent.ToolTip = null;
-                    if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.NoState)
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        Global.Logging.TraceInformation("Setting icon to no state", GetType(), "CheckForNewScan");
-                    }
-                    ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.NoState;
-                }));
+                        _notifyIconComponent.ToolTip = null;
+                        if (((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState != TrayState.NoState)
+                        {
+                            Global.Logging.TraceInformation("Setting icon to no state", GetType(), "CheckForNewScan");
+                        }
+                        ((NotifyIconViewModel)_notifyIconComponent.DataContext).TrayIconState = TrayState.NoState;
+                    }));
+                }
+            }
+            catch (Exception ex)
+            {
+                Global.Logging.TraceError("Failed to process last scan details", ex, GetType(), "CheckForNewScan");
             }
 
             // always queue next check

@@ -16,12 +16,13 @@ namespace DSATray
         {
             using (var dialog = new FolderBrowserDialog())
             {
+                dialog.Description = Resources.Resources.PleaseSelectFolder;
                 // Set the selected path
                 if (!string.IsNullOrWhiteSpace(currentSelectedDirectory) && Directory.Exists(currentSelectedDirectory))
                 {
                     dialog.SelectedPath = currentSelectedDirectory;
-                    dialog.Description = Resources.Resources.PleaseSelectFolder;
                 }
+                using Icon folderDialogFormIcon = Resources.Resources.FolderDialogFormIcon;
                 OpenForm = null;
                 try
                 {
@@ -37,7 +38,7 @@ namespace DSATray
                         Left = -1000, // Off screen
                         Top = -1000, // Off screen
                         WindowState = FormWindowState.Minimized,
-                        Icon = new Icon(Resources.Resources.FolderDialogFormIcon, 48, 48)
+                        Icon = new Icon(folderDialogFormIcon, 48, 48)
                     };
 
                     OpenForm.Show();
@@ -50,6 +51,7 @@ namespace DSATray
                     // later.
                     if (OpenForm != null)
                     {
+                        OpenForm.Icon?.Dispose();
                         OpenForm.Dispose();
                         OpenForm = null;
                     }
