@@ -106,10 +106,11 @@ namespace DSARestService.ClientModels
             if (!string.IsNullOrWhiteSpace(json))
             {
                 // Case-insensitive matching lets JSON written with camelCase names, as well as the
-                // output of ToString, be read back.
+                // output of ToString, be read back. Populate fills the get-only collections.
                 var options = new JsonSerializerOptions
                 {
                     PropertyNameCaseInsensitive = true,
+                    PreferredObjectCreationHandling = System.Text.Json.Serialization.JsonObjectCreationHandling.Populate,
                 };
 
                 scanResults = JsonSerializer.Deserialize<ScanResults>(json, options);

@@ -13,6 +13,13 @@ namespace DSARestService.ClientModels
     public class UiMessage
     {
         /// <summary>
+        /// Creates an empty instance, for the deserializer.
+        /// </summary>
+        public UiMessage()
+        {
+        }
+
+        /// <summary>
         /// Creates an instance of the UiMessage class.
         /// </summary>
         /// <param name="message">The message details.</param>
@@ -39,66 +46,66 @@ namespace DSARestService.ClientModels
         /// <summary>
         /// Gets the id of the message.
         /// </summary>
-        public MessageIds Id { get; private set; }
+        public MessageIds Id { get; set; }
 
         /// <summary>
         /// Gets the category of the message.
         /// </summary>
-        public MessageCategories Category { get; private set; }
+        public MessageCategories Category { get; set; }
 
         /// <summary>
         /// Gets the type of the message.
         /// </summary>
-        public MessageTypes Type { get; private set; }
+        public MessageTypes Type { get; set; }
 
         /// <summary>
         /// Gets the title of the message.
         /// </summary>
-        public string Title { get; private set; }
+        public string Title { get; set; }
 
         /// <summary>
         /// Gets the applies to the message.
         /// </summary>
-        public MessageMappingTypes AppliesToType { get; private set; }
+        public MessageMappingTypes AppliesToType { get; set; }
 
         /// <summary>
         /// Gets the message to Applies to specific driver or general mesage.
         /// </summary>
-        public List<string> AppliesToIds { get; private set; }
+        public List<string> AppliesToIds { get; set; }
 
         /// <summary>
         /// Gets the description of the message.
         /// </summary>
-        public string Description { get; private set; }
+        public string Description { get; set; }
 
         /// <summary>
         /// Gets the button text of the message.
         /// </summary>
-        public string ButtonText { get; private set; }
+        public string ButtonText { get; set; }
 
         /// <summary>
         /// Gets the button link of the message.
         /// </summary>
-        public string ButtonLink { get; private set; }
+        public string ButtonLink { get; set; }
 
         /// <summary>
         /// Gets the message is hidden or not.
         /// </summary>
-        public bool IsHidden { get; private set; }
+        public bool IsHidden { get; set; }
 
         /// <summary>
         /// Gets the hidden duration of the message.
         /// </summary>
-        public string HiddenDuration { get; private set; }
+        public string HiddenDuration { get; set; }
 
         /// <summary>
         /// Gets the time until which the message is hidden.
         /// </summary>
-        public string HiddenUntil { get; private set; }
+        public string HiddenUntil { get; set; }
 
         /// <summary>
         /// Gets the message is allow to hide or not.
         /// </summary>
-        public bool CanBeHidden { get; private set; }
+        public bool CanBeHidden { get; set; }
     }
 }

@@ -65,6 +65,9 @@ namespace Tests.Service
             StartSession();
             UiData results = Results();
             Assert.Equal(MessageIds.SessionStartupNoConfigDataNetworkError, results.Messages.Single().Id);
+            ScanResults readBack = ScanResults.FromJson(new ResponseAdapter().GetResponse(results).ToString());
+            Assert.Equal(MessageIds.SessionStartupNoConfigDataNetworkError, readBack.Messages.Single().Id);
+            Assert.NotEmpty(readBack.ThisPc.OperatingSystem);
             Assert.Empty(results.Updates);
             Assert.Equal(0, new SettingsReadController().GetNumberUpdatesAvailable());
 

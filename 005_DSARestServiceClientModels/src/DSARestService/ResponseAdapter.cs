@@ -66,9 +66,11 @@ namespace DSARestService
                     Version = component.Attributes.FirstOrDefault(a => a.Name == "Version")?.Value
                 };
 
-                // The update id is added unconditionally here, even when it is zero, unlike device
-                // updates which only add positive ids.
-                intelSoftware.UpdateIds.Add(component.UpdateId);
+                // Only a positive id is an update, as for devices.
+                if (component.UpdateId > 0)
+                {
+                    intelSoftware.UpdateIds.Add(component.UpdateId);
+                }
                 intelSoftwares.Add(intelSoftware);
             }
 
