@@ -111,9 +111,9 @@ namespace DSAExternalService
                 var userLang = Localization.GetUserLanguageFromUriPath(language, country);
                 Localization.SetThreadCulture(userLang);
 
-                // Blocking on Result wraps failures in AggregateException, so the
-                // HttpRequestException catch below may not see them directly.
-                var uiData = PersistentSession.GetInstance().GetResults(userLang, false).Result;
+                // GetAwaiter().GetResult() rethrows the failure itself, so the
+                // HttpRequestException catch below sees network failures.
+                var uiData = PersistentSession.GetInstance().GetResults(userLang, false).GetAwaiter().GetResult();
                 // SessionId is always 1 and Inventory is always null here.
                 var results = new DetectionResult
                 {
