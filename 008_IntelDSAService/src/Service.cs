@@ -296,7 +296,7 @@ namespace Intel.DSA.Service
                     timestamp = Convert.ToDateTime(timestampString);
                 }
 
-                var appLog = new EventLog("Application");
+                using var appLog = new EventLog("Application");
                 var events =
                     from
                         x in appLog.Entries.Cast<EventLogEntry>()
