@@ -42,7 +42,7 @@ namespace DSAArcDetect64.Output
                 out var isDesktop);
             // If no chipset group matches, chipsetDevices may be null, and the Select would then
             // throw.
-            Console.WriteLine($"Supported Chipset: {isSupportedChipset} ({string.Join(", ", chipsetDevices.Select(o => {return o.Description;}).ToList())}) - Desktop: {isDesktop}");
+            Console.WriteLine($"Supported Chipset: {isSupportedChipset} ({string.Join(", ", chipsetDevices.Select(o => o.Description))}) - Desktop: {isDesktop}");
 
             var processor = new Processor(Config);
             var isSupportedProcessor =
@@ -69,7 +69,7 @@ namespace DSAArcDetect64.Output
                 Console.WriteLine($"Failed to check graphics driver for resizable bar status. Error 0x{errorCode:X8}");
             }
 
-            Console.WriteLine($"----------------------------------------");
+            Console.WriteLine("----------------------------------------");
         }
     }
 }
