@@ -129,7 +129,7 @@ namespace DSATray
                 ProcessCommandLineArgs(e.Args);
 
                 // copy installer logs to dsa logs directory
-                Task.Run(new Action(CopyInstallerLogs));
+                Task.Run(CopyInstallerLogs);
             }
             catch (Exception ex)
             {
@@ -304,8 +304,8 @@ namespace DSATray
             try
             {
                 SettingsReadController settingsReadController = new SettingsReadController();
-                LanguageSetting languageSetting = ((ISettingsRead)settingsReadController).GetLanguageSetting();
-                UserLanguage systemUserLanguage = ((ISettingsRead)settingsReadController).GetSystemDefaultLanguage();
+                LanguageSetting languageSetting = settingsReadController.GetLanguageSetting();
+                UserLanguage systemUserLanguage = settingsReadController.GetSystemDefaultLanguage();
                 // Any failure to read the setting falls back to en-US rather than leaving the
                 // culture empty.
                 _cultureSetting = Global.Localization.GetCultureFromLanguageSetting(languageSetting, systemUserLanguage);
@@ -464,7 +464,7 @@ namespace DSATray
                     try
                     {
                         //read latest value from registry if it's there, otherwise the value we've defaulted to is what we're going to go with
-                        string lastNotifiedRegValue = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified");
+                        string lastNotifiedRegValue = Global.Registry.GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified");
                         if (!string.IsNullOrEmpty(lastNotifiedRegValue))
                         {
                             long lastNotifiedTicksReg;
@@ -502,17 +502,17 @@ namespace DSATray
                         notificationsOff = true;
                         break;
                     case NotificationFrequencyEnum.Immediate:
-                        // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
-                        minNotificationInterval += 864000000000;
+                        // add 24 hours in ticks
+                        minNotificationInterval += TimeSpan.TicksPerDay;
                         isOnNewUpdates = true;
                         break;
                     case NotificationFrequencyEnum.Daily:
-                        // add 24 hours in ticks (1 tick = 100 nanoseconds; 864,000,000,000 ticks = 1 day)
-                        minNotificationInterval += 864000000000;
+                        // add 24 hours in ticks
+                        minNotificationInterval += TimeSpan.TicksPerDay;
                         break;
                     case NotificationFrequencyEnum.Weekly:
-                        // add 7 days in ticks (6,048,000,000,000 ticks = 7 days)
-                        minNotificationInterval += 6048000000000;
+                        // add 7 days in ticks
+                        minNotificationInterval += 7 * TimeSpan.TicksPerDay;
                         break;
                     }
 
@@ -555,7 +555,7 @@ namespace DSATray
                             string lastUpdateIds = _updateIdsFallback;
                             try
                             {
-                                string updateIds = ((BaseRegistryController)Global.Registry).GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds");
+                                string updateIds = Global.Registry.GetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds");
                                 if (!string.IsNullOrEmpty(updateIds))
                                 {
                                     lastUpdateIds = updateIds;
@@ -786,7 +786,7 @@ namespace DSATray
             // until the next poll rewrites it.
             if (_notifyIconComponent != null)
             {
-                _notifyIconComponent.ToolTip = DSATray.Resources.Resources.NotificationTitle + string.Format("{0}{1}", "\n", GetNotificationContent(updatesAvailable));
+                _notifyIconComponent.ToolTip = DSATray.Resources.Resources.NotificationTitle + "\n" + GetNotificationContent(updatesAvailable);
             }
         }
 
@@ -802,7 +802,7 @@ namespace DSATray
         {
             if (_notifyIconComponent != null)
             {
-                _notifyIconComponent.ToolTip = DSATray.Resources.Resources.NotificationRebootTitle + string.Format("{0}{1}", "\n", DSATray.Resources.Resources.NotificationRebootBody);
+                _notifyIconComponent.ToolTip = DSATray.Resources.Resources.NotificationRebootTitle + "\n" + DSATray.Resources.Resources.NotificationRebootBody;
             }
         }
 
@@ -832,13 +832,13 @@ namespace DSATray
         private void SetLastNotified(string ticks)
         {
             Global.Registry.CreateKeyIfNotExist(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant");
-            ((BaseRegistryController)Global.Registry).SetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified", ticks);
+            Global.Registry.SetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "lastNotified", ticks);
         }
 
         private void SetUpdateIds(string updateIds)
         {
             Global.Registry.CreateKeyIfNotExist(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant");
-            ((BaseRegistryController)Global.Registry).SetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds", updateIds);
+            Global.Registry.SetStringValue(RegistryHive.CurrentUser, "Software\\Intel\\Driver and Support Assistant", "updateIds", updateIds);
         }
 
         private void UpdateSystemDefaultLanguage()

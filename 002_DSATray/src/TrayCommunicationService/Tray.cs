@@ -121,8 +121,8 @@ namespace DSATray.TrayCommunicationService
         }
         public void RestartLogging()
         {
-            ISettingsRead cr = new SettingsReadController();
-            var localLogDirectory = cr.GetDsaLocalLogDirectory();
+            ISettingsRead settingsReadController = new SettingsReadController();
+            var localLogDirectory = settingsReadController.GetDsaLocalLogDirectory();
             try
             {
                 Logging.Initialize(localLogDirectory, "Tray.log", false, true);
