@@ -487,11 +487,11 @@ namespace DSATray
                     ISettingsRead settingsReadController = new SettingsReadController();
                     NotificationFrequencyEnum notificationFrequency = settingsReadController.GetNotificationFrequency();
 
-                    // Despite its name this holds the earliest tick at which the next notification may
-                    // appear: last notified plus the frequency window. With no earlier notification it
+                    // The earliest tick at which the next notification may appear: last notified plus
+                    // the frequency window. With no earlier notification it
                     // starts at DateTime.MinValue.Ticks (zero), so the first eligible scan notifies at
                     // once.
-                    long minNotificationInterval = lastNotifiedTicks;
+                    long nextNotificationTicks = lastNotifiedTicks;
                     bool notificationsOff = false;
                     bool isOnNewUpdates = false;
 
@@ -503,16 +503,16 @@ namespace DSATray
                         break;
                     case NotificationFrequencyEnum.Immediate:
                         // add 24 hours in ticks
-                        minNotificationInterval += TimeSpan.TicksPerDay;
+                        nextNotificationTicks += TimeSpan.TicksPerDay;
                         isOnNewUpdates = true;
                         break;
                     case NotificationFrequencyEnum.Daily:
                         // add 24 hours in ticks
-                        minNotificationInterval += TimeSpan.TicksPerDay;
+                        nextNotificationTicks += TimeSpan.TicksPerDay;
                         break;
                     case NotificationFrequencyEnum.Weekly:
                         // add 7 days in ticks
-                        minNotificationInterval += 7 * TimeSpan.TicksPerDay;
+                        nextNotificationTicks += 7 * TimeSpan.TicksPerDay;
                         break;
                     }
 
@@ -522,7 +522,7 @@ namespace DSATray
                     if (!notificationsOff && (lastCheckDetails.AvailableUpdates > 0 || lastCheckDetails.Notifications.Count > 0))
                     {
                         // interval check
-                        if (DateTime.UtcNow.Ticks > minNotificationInterval)
+                        if (DateTime.UtcNow.Ticks > nextNotificationTicks)
                         {
                             Global.Logging.TraceInformation(string.Format("lastCheckDetails.AvailableUpdates: {0}", lastCheckDetails.AvailableUpdates), GetType(), "CheckForNewScan");
                             Global.Logging.TraceInformation(string.Format("lastCheckDetails.Notifications: {0}", lastCheckDetails.Notifications.Count), GetType(), "CheckForNewScan");
