@@ -102,15 +102,14 @@ namespace CSMEAnalyzerTask
 				// Builds the per-row header from the system GUID, with \x01 as the separator. It
 				// must come before the config so the prefix can be assigned.
 				dbe.GetV8RowHeader(options.SystemGuid, out prefix, '\x01');
-				var csmetConfig = new LogQueryResultsConfig();
-				csmetConfig = new LogQueryResultsConfig();
-				csmetConfig.Prefix = prefix;
-				csmetConfig.DirectoryPath = options.CollectorDataLocation;
+				var csmeConfig = new LogQueryResultsConfig();
+				csmeConfig.Prefix = prefix;
+				csmeConfig.DirectoryPath = options.CollectorDataLocation;
 				// Output files are named starting with V8_2_CSMEAnalyzerTask_ and written next to
 				// the collected database.
-				csmetConfig.FilenamePrefix = "V8_2_CSMEAnalyzerTask_";
-				csmetConfig.Query = platformCSMEQuery;
-				dbe.LogQueryResults(csmetConfig);
+				csmeConfig.FilenamePrefix = "V8_2_CSMEAnalyzerTask_";
+				csmeConfig.Query = platformCSMEQuery;
+				dbe.LogQueryResults(csmeConfig);
 
 			}
 			catch (Exception ex)
