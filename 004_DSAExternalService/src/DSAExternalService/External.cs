@@ -245,7 +245,7 @@ namespace DSAExternalService
             try
             {
                 var dl = new DSARestService.Download();
-                dl.Cancel(recordId == null ? null : new int?((int)recordId)).Wait();
+                dl.Cancel((int?)recordId).Wait();
             }
             catch (ArgumentException exception)
             {
@@ -275,7 +275,7 @@ namespace DSAExternalService
         {
             try
             {
-                var dl = new DSARestService.Install();
+                var install = new DSARestService.Install();
                 var convertedIds = new List<int>();
                 foreach (uint id in recordIds)
                 {
@@ -283,7 +283,7 @@ namespace DSAExternalService
                 }
 
                 // Installs run in InstallMode.Default.
-                dl.Start(convertedIds, InstallMode.Default, false).Wait();
+                install.Start(convertedIds, InstallMode.Default, false).Wait();
             }
             catch (ArgumentException exception)
             {
@@ -348,8 +348,8 @@ namespace DSAExternalService
         {
             try
             {
-                var i = new DSARestService.Install();
-                i.Cancel(recordId == null ? null : new int?((int)recordId)).Wait();
+                var install = new DSARestService.Install();
+                install.Cancel((int?)recordId).Wait();
             }
             catch (ArgumentException exception)
             {
