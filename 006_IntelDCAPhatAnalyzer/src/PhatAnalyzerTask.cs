@@ -93,7 +93,7 @@ namespace Intel.DCA.PhatAnalyzer
                     // prefix.
                     if (v8Header == null)
                     {
-                        options.Logger.Log(Intel.SUR.Common.SvcLogger.LogLevel.ERROR, "PHAT: Empty/Null V8Header");
+                        options.Logger.Log(SvcLogger.LogLevel.ERROR, "PHAT: Empty/Null V8Header");
                         return;
                     }
 
@@ -108,7 +108,7 @@ namespace Intel.DCA.PhatAnalyzer
                 }
                 catch (Exception ex)
                 {
-                    options.Logger.Log(Intel.SUR.Common.SvcLogger.LogLevel.ERROR, "Exception while running PHAT analyzer task: " + ex);
+                    options.Logger.Log(SvcLogger.LogLevel.ERROR, "Exception while running PHAT analyzer task: " + ex);
                 }
             }
         }
