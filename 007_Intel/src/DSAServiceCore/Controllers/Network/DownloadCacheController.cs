@@ -137,7 +137,7 @@ namespace DSAServiceCore.Controllers.Network
         /// Checks the directory, creates it if needed, then checks the file before overwriting. Any
         /// failed check returns without writing, and the old file stays as it was.
         /// </summary>
-        private void SavePersistentDownloadCacheToFile(List<PersistentDownloadCacheItem> peristentDownloadCache)
+        private void SavePersistentDownloadCacheToFile(List<PersistentDownloadCacheItem> persistentDownloadCache)
         {
             try
             {
@@ -161,7 +161,7 @@ namespace DSAServiceCore.Controllers.Network
                 }
                 using (StreamWriter streamWriter = new StreamWriter(cachePath))
                 {
-                    string items = JsonConvert.SerializeObject((object)peristentDownloadCache, Formatting.Indented);
+                    string items = JsonConvert.SerializeObject(persistentDownloadCache, Formatting.Indented);
                     streamWriter.Write(items);
                 }
             }
