@@ -99,7 +99,7 @@ namespace Intel.DSA.Service
                     {
                         Global.NetworkLogging = new NoLogging();
                     }
-                    bool usedPrimaryDsaDirectory = false;
+                    bool useFallbackDsaDirectory = false;
 
                     // Clear the fallback flag before the primary path is read, so that a flag left
                     // from an earlier run does not send the read to the fallback location.
@@ -112,19 +112,19 @@ namespace Intel.DSA.Service
                     catch
                     {
                         // DSA should always try to use the fallback directory if something goes wrong with this code
-                        usedPrimaryDsaDirectory = true;
+                        useFallbackDsaDirectory = true;
                     }
                     settings.SetDsaDirectory(primaryDsaDirectory);
 
-                    IFileSystemSafety fileSystemSafetyAuthFile = new FileSystemSafetyController(new FileSystemController());
-                    if (!usedPrimaryDsaDirectory)
+                    IFileSystemSafety fileSystemSafety = new FileSystemSafetyController(new FileSystemController());
+                    if (!useFallbackDsaDirectory)
                     {
                         // Try to create/verify the primary DSA directory
                         try
                         {
-                            if (!fileSystemSafetyAuthFile.CreateOrVerifyDsaDirectoriesAndFiles(settingsRead))
+                            if (!fileSystemSafety.CreateOrVerifyDsaDirectoriesAndFiles(settingsRead))
                             {
-                                usedPrimaryDsaDirectory = true;
+                                useFallbackDsaDirectory = true;
                                 Global.Logging.WriteErrorToEventLog("Create DSA directory failed");
                             }
                             else
@@ -137,17 +137,17 @@ namespace Intel.DSA.Service
                         }
                         catch (Exception e)
                         {
-                            usedPrimaryDsaDirectory = true;
+                            useFallbackDsaDirectory = true;
                             Global.Logging.WriteErrorToEventLog($"Create DSA directory failed: {e}");
                         }
                     }
 
                     // Use fallback DSA directory
-                    if (usedPrimaryDsaDirectory)
+                    if (useFallbackDsaDirectory)
                     {
                         try
                         {
-                            if (!fileSystemSafetyAuthFile.CreateOrVerifyFallbackDsaDirectoriesAndFiles())
+                            if (!fileSystemSafety.CreateOrVerifyFallbackDsaDirectoriesAndFiles())
                             {
                                 Global.Logging.WriteErrorToEventLog("Create Fallback DSA directory failed");
                             }
@@ -284,7 +284,7 @@ namespace Intel.DSA.Service
             try
             {
                 var collector = new DcaTelemetry();
-                System.DateTime timestamp = DateTime.MinValue;
+                DateTime timestamp = DateTime.MinValue;
 
                 // Get the timestamp of the last event that was sent
                 var registry = new RegistryController();
@@ -310,16 +310,16 @@ namespace Intel.DSA.Service
                 var eventsList = events.ToList();
                 var maximumTimestamp = timestamp;
 
-                foreach (var eventLog in eventsList)
+                foreach (var entry in eventsList)
                 {
                     // Entries are sorted by TimeGenerated, so after the loop this holds the newest
                     // time sent. If the list is empty it keeps the saved timestamp and the same
                     // value is written back.
-                    maximumTimestamp = eventLog.TimeGenerated;
+                    maximumTimestamp = entry.TimeGenerated;
                     // The entry's InstanceId is cast straight to TelemetryEventIds, so installer
                     // event ids have to match that enum's values.
-                    collector.WriteEvent(eventLog.Message, (TelemetryEventIds)eventLog.InstanceId);
-                    Global.Logging.TraceInformation($"Wrote event: {eventLog.InstanceId}, generated at {eventLog.TimeGenerated}", GetType(), nameof(StartInstallEventReader));
+                    collector.WriteEvent(entry.Message, (TelemetryEventIds)entry.InstanceId);
+                    Global.Logging.TraceInformation($"Wrote event: {entry.InstanceId}, generated at {entry.TimeGenerated}", GetType(), nameof(StartInstallEventReader));
                 }
 
                 // Save the timestamp
@@ -659,7 +659,7 @@ namespace Intel.DSA.Service
                 return;
             }
             var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Microsoft\Windows\Start Menu\Programs", "Intel Driver & Support Assistant.lnk");
-            if (!System.IO.File.Exists(path))
+            if (!File.Exists(path))
             {
                 Global.Logging.TraceError($"Couldn't find {path}. NOTIFICATIONS ARE NOT CONFIGURED.", GetType(), nameof(ConfigureTrayShortcutForNotifications));
                 return;
