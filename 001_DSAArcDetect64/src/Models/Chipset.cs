@@ -43,7 +43,7 @@ namespace DSAArcDetect64.Models
                     chipsetSeries = intelChipset.Name;
                     // Desktop is true if any matched device entry in that series is flagged
                     // Desktop.
-                    isDesktop = matchedChipsetDevices.Where(o => o.Desktop).ToList().Count > 0;
+                    isDesktop = matchedChipsetDevices.Any(o => o.Desktop);
                     break;
                 }
             }
