@@ -53,11 +53,11 @@ namespace DSAUpdateCommunicationService
             try
             {
                 env = settings.GetSourceEnvironment();
-                LocalizationController lc = new LocalizationController();
-                UserLanguage language = lc.GetUserLanguageFromLanguageSetting(settings.GetLanguageSetting(), settings.GetSystemDefaultLanguage());
+                LocalizationController localization = new LocalizationController();
+                UserLanguage language = localization.GetUserLanguageFromLanguageSetting(settings.GetLanguageSetting(), settings.GetSystemDefaultLanguage());
                 var uri = DSAServiceCore.Controllers.Configuration.ConfigurationDataSourceController.GetConfigurationDataUri(settings.GetSourceEnvironment(), language);
-                DSAServiceCore.Controllers.Network.DownloadCacheController dcc = new DSAServiceCore.Controllers.Network.DownloadCacheController();
-                DSAServiceCore.Models.DownloadCache cachedData = dcc.GetBytes(uri);
+                DSAServiceCore.Controllers.Network.DownloadCacheController downloadCache = new DSAServiceCore.Controllers.Network.DownloadCacheController();
+                DSAServiceCore.Models.DownloadCache cachedData = downloadCache.GetBytes(uri);
                 if (cachedData != null)
                 {
                     DSAServiceCore.Interfaces.IConfigurationDataSource configSource = new DSAServiceCore.Controllers.Configuration.ConfigurationDataSourceController(new DSAServiceCore.Controllers.ZipController(new MemoryStream(cachedData.Contents)), uri);
@@ -156,7 +156,7 @@ namespace DSAUpdateCommunicationService
                 }
                 else
                 {
-                    System.Threading.Thread.Sleep(SELF_UPDATE_INSTALL_TIMEOUT);
+                    Thread.Sleep(SELF_UPDATE_INSTALL_TIMEOUT);
 
                     // Restart DSAService if this process hasn't exited, likely because self-update failed
                     SafeLogWarning($"Still running after {SELF_UPDATE_INSTALL_TIMEOUT}ms. Assuming self-update install failed and restarting DSAService", GetType());
