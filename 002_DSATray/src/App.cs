@@ -488,9 +488,8 @@ namespace DSATray
                     NotificationFrequencyEnum notificationFrequency = settingsReadController.GetNotificationFrequency();
 
                     // The earliest tick at which the next notification may appear: last notified plus
-                    // the frequency window. With no earlier notification it
-                    // starts at DateTime.MinValue.Ticks (zero), so the first eligible scan notifies at
-                    // once.
+                    // the frequency window. With no earlier notification it starts at
+                    // DateTime.MinValue.Ticks (zero), so the first eligible scan notifies at once.
                     long nextNotificationTicks = lastNotifiedTicks;
                     bool notificationsOff = false;
                     bool isOnNewUpdates = false;
